@@ -1,3 +1,5 @@
+namespace Lormera.Components;
+
 /// <summary>
 /// Values are set explicitly; zero means no validation is performed.
 /// </summary>

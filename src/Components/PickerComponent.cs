@@ -1,18 +1,14 @@
 using Android.Content;
-using Android.Media;
 using Android.Runtime;
 using Android.Widget;
 using AndroidX.Core.Content;
 using Google.Android.Material.Button;
-using Google.Android.Material.Card;
-using Google.Android.Material.Internal;
 using Lormera.Fragments;
 using Lormera.Model;
 using Lormera.Model.Interfaces;
 using System;
 using System.ComponentModel.Design;
 using System.Linq;
-using static Android.Icu.Text.CaseMap;
 using static Google.Android.Material.Button.MaterialButton;
 
 namespace Lormera.Components

@@ -1,8 +1,6 @@
 using Android.Content;
 using Android.Widget;
 using Google.Android.Material.Button;
-using Google.Android.Material.Card;
-using Google.Android.Material.TextField;
 using Newtonsoft.Json;
 using Lormera.Fragments;
 using Lormera.Model;
@@ -11,7 +9,6 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
-using static Java.Security.KeyStore;
 
 namespace Lormera.Components
 {

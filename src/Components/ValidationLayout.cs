@@ -4,7 +4,6 @@ using Android.Util;
 using Android.Widget;
 using Android.Content.Res;
 using AndroidX.Core.Content;
-using Google.Android.Material.Card;
 
 namespace Lormera.Components
 {

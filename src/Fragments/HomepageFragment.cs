@@ -1,14 +1,11 @@
 using System;
 using System.Linq;
 using Android.OS;
-using Android.Service.Autofill;
 using Android.Views;
 using Android.Widget;
-using ZXing.Mobile;
 using Lormera.Model.Database;
 using Lormera.Model.Identity;
 using Lormera.Model.Interfaces;
-using static Android.Graphics.ImageDecoder;
 using Google.Android.Material.Button;
 using AndroidX.Fragment.App;
 

@@ -99,10 +99,9 @@ namespace Lormera.Fragments
             // a restart resumes at this question.
             Model.Database.Database.StoreSurvey(survey, false);
 
-            // Pushes only when the top entry's index differs from the current one. The repeat
-            // number is not compared, so the same index in a different repeat is not pushed.
-            if (navigationStack.Any() == false || ((navigationStack[navigationStack.Count - 1].SelectedQuestionIndex != survey.SelectedQuestionIndex) &&
-                    (navigationStack[navigationStack.Count - 1].SelectedQuestionIndex != survey.SelectedQuestionIndex)))
+            // Pushes only when the top entry's index or repeat number differs from the current one.
+            if (navigationStack.Any() == false || ((navigationStack[navigationStack.Count - 1].SelectedQuestionIndex != survey.SelectedQuestionIndex) ||
+                    (navigationStack[navigationStack.Count - 1].CurrentRepeatNumber != survey.CurrentRepeatNumber)))
             {
                 navigationStack.Add(new NavigationStackItem { CurrentRepeatNumber = survey.CurrentRepeatNumber.Value, SelectedQuestionIndex = survey.SelectedQuestionIndex });
             }

@@ -3,7 +3,6 @@ using Android.Graphics.Drawables;
 using Android.Util;
 using Android.Widget;
 using AndroidX.Core.Content;
-using Java.Lang;
 using System.Security.AccessControl;
 
 namespace Lormera.Components.UI

@@ -4,7 +4,6 @@ using Android.Graphics;
 using Android.Graphics.Drawables;
 using Android.Util;
 using Android.Views;
-using Java.Lang;
 
 using Xamarin.Essentials;
 

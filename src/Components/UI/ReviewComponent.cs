@@ -7,7 +7,6 @@ using Lormera.Model.Identity;
 using Lormera.Model.Interfaces;
 using Android.Content.Res;
 using Android.Graphics;
-using Android.Views.InputMethods;
 using System.IO;
 using System.Linq;
 using Newtonsoft.Json;

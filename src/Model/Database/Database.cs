@@ -1,5 +1,3 @@
-using Android.Media;
-using Google.Android.Material.Tabs;
 using Java.Util.Zip;
 using Lormera.FS;
 using Lormera.Model.Identity;
@@ -12,11 +10,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Data;
 using Newtonsoft.Json;
-using static Android.Icu.Text.CaseMap;
-using Java.Lang.Ref;
 using Android.Graphics;
 using System.Net.Http;
-using static Android.Provider.DocumentsContract;
 using Android.Util;
 
 namespace Lormera.Model.Database

@@ -1,0 +1,16 @@
+using System;
+using System.Collections.Generic;
+
+namespace Lormera.Model.Interfaces
+{
+    public interface IQuestionComponent
+    {
+        Guid ComponentId { get; set; }
+        string ComponentTitle { get; set; }
+        string QuestionType { get; set; }
+        bool Optional { get; set; }
+        int SequenceId { get; set; }
+        List<Option> Options { get; set; }
+        Answer Answer { get; set; }
+    }
+}
