@@ -55,7 +55,7 @@ namespace Lormera.FS
                 userObject = new UserCredentialDetails
                 {
                     clientID = user["CLIENT_ID"] as Guid?,
-                    user_name = user["USER_NAME"] as string
+                    user_name = user["DISPLAY_NAME"] as string
                 }
             };
         }
