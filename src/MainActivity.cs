@@ -41,8 +41,12 @@ namespace Lormera
             LoadFragment(FragmentStore.HomeFragment);
         }
 
+        /// <summary>
+        /// Shows a section; the overlay-closed handlers of the section it replaces are dropped.
+        /// </summary>
         public void LoadFragment(IActivityFragment fragment)
         {
+            OnPopupClosed = null;
             fragment.MainActivity = this;
             SupportFragmentManager.BeginTransaction().Replace(Resource.Id.fragment_container, (AndroidX.Fragment.App.Fragment)fragment).Commit();
         }
