@@ -45,8 +45,6 @@ namespace Lormera.Fragments
                 locationSpinner.SetSelection(CurrentUserIdentity.CurrentLocationIndex.Value);
             else if (locations.Count > 0)
                 CurrentUserIdentity.SetCurrentLocation(0, locations[0].LocationId);
-            else
-                CurrentUserIdentity.CurrentLocationId = null;
 
             locationSpinner.ItemSelected += (s, e) =>
             {
