@@ -45,6 +45,8 @@ namespace Lormera.Components
                 this.AddView(optionLabel);
 
                 EditText field = new EditText(this.Context);
+                if (option.IsNumeric)
+                    field.InputType = Android.Text.InputTypes.ClassNumber | Android.Text.InputTypes.NumberFlagDecimal;
                 field.Text = this.questionComponent.Answer.Responses.FirstOrDefault(r => r.optionGuid == option.ComponentAnswerId)?.value;
                 field.TextChanged += (s, e) =>
                 {

@@ -286,8 +286,9 @@ namespace Lormera.Fragments
             else
             {
                 survey.SelectedQuestionIndex++;
-                // Running past the end of a set moves on to index 0 of the next repeat.
-                if (survey.SelectedQuestionIndex >= survey.JobQuestionsCollection[survey.CurrentRepeatNumber.Value].Count)
+                // Running past the end of a set moves on to index 0 of the next repeat, passing
+                // over sets that a skip left empty.
+                while (survey.SelectedQuestionIndex >= survey.JobQuestionsCollection[survey.CurrentRepeatNumber.Value].Count)
                 {
                     survey.SelectedQuestionIndex = 0;
                     survey.CurrentRepeatNumber = survey.CurrentRepeatNumber + 1;

@@ -91,8 +91,6 @@ namespace Android.App
 
         public void SetContentView(int layoutResID) => ContentView = ResourceTable.InflateLayout(this, layoutResID);
 
-        public void SetContentView(View view) => ContentView = view;
-
         public T FindViewById<T>(int id) where T : View => ContentView?.FindViewById<T>(id);
 
         /// <summary>Creates and starts the activity named by the intent; an activity marked NoHistory finishes when it starts another.</summary>
@@ -183,8 +181,6 @@ namespace AndroidX.Fragment.App
         internal readonly List<Fragment> added = new();
         internal FragmentManager(FragmentActivity activity) { this.activity = activity; }
 
-        public IReadOnlyList<Fragment> Fragments => added;
-
         public FragmentTransaction BeginTransaction() => new FragmentTransaction(this);
 
         internal void Remove(Fragment f)
@@ -226,7 +222,6 @@ namespace AndroidX.Fragment.App
         readonly List<Action> ops = new();
         internal FragmentTransaction(FragmentManager manager) { this.manager = manager; }
 
-        public FragmentTransaction Add(int containerViewId, Fragment fragment) { ops.Add(() => manager.Add(containerViewId, fragment)); return this; }
         public FragmentTransaction Replace(int containerViewId, Fragment fragment) { ops.Add(() => manager.Replace(containerViewId, fragment)); return this; }
         public FragmentTransaction Remove(Fragment fragment) { ops.Add(() => manager.Remove(fragment)); return this; }
 

@@ -9,6 +9,7 @@ using System.Text;
 using Android.App;
 using Android.Content;
 using Android.Graphics.Drawables;
+using Android.Text;
 using Android.Views;
 using Android.Widget;
 
@@ -160,6 +161,9 @@ namespace Android.StandIn
         public static void Type(View view, string text)
         {
             if (Shown(view) is not TextView tv || !tv.Enabled) throw new InvalidOperationException("not an enabled text field");
+            // A number field takes digits only, and one decimal point when its type allows it.
+            if (tv.InputType.HasFlag(InputTypes.ClassNumber))
+                text = new string(text.Where((c, i) => char.IsDigit(c) || (c == '.' && tv.InputType.HasFlag(InputTypes.NumberFlagDecimal) && text.IndexOf('.') == i)).ToArray());
             tv.Text = text;
         }
 

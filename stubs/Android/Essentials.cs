@@ -13,7 +13,7 @@ namespace Java.Util.Zip
         public string Name { get; }
     }
 
-    public class ZipOutputStream : IDisposable
+    public class ZipOutputStream
     {
         readonly ZipArchive archive;
         Stream entry;
@@ -43,7 +43,6 @@ namespace Java.Util.Zip
             archive.Dispose();
         }
 
-        public void Dispose() => Close();
     }
 }
 
@@ -63,7 +62,6 @@ namespace Xamarin.Essentials
     {
         public FileResult(string fullPath) { FullPath = fullPath; }
         public string FullPath { get; }
-        public string FileName => Path.GetFileName(FullPath);
         public Task<Stream> OpenReadAsync() => Task.FromResult<Stream>(File.OpenRead(FullPath));
     }
 

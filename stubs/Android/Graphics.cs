@@ -26,7 +26,7 @@ namespace Android.Graphics
         public int Width => Sk.Width;
         public int Height => Sk.Height;
 
-        public enum CompressFormat { Jpeg, Png, Webp }
+        public enum CompressFormat { Jpeg }
 
         public static Bitmap CreateScaledBitmap(Bitmap src, int dstWidth, int dstHeight, bool filter) =>
             new(src.Sk.Resize(new SKImageInfo(dstWidth, dstHeight), filter ? new SKSamplingOptions(SKFilterMode.Linear) : SKSamplingOptions.Default));
@@ -48,11 +48,8 @@ namespace Android.Graphics
             return new Bitmap(result);
         }
 
-        public Task<bool> CompressAsync(CompressFormat format, int quality, Stream stream)
-        {
-            var f = format switch { CompressFormat.Png => SKEncodedImageFormat.Png, CompressFormat.Webp => SKEncodedImageFormat.Webp, _ => SKEncodedImageFormat.Jpeg };
-            return Task.FromResult(Sk.Encode(stream, f, quality));
-        }
+        public Task<bool> CompressAsync(CompressFormat format, int quality, Stream stream) =>
+            Task.FromResult(Sk.Encode(stream, SKEncodedImageFormat.Jpeg, quality));
     }
 
     public static class BitmapFactory

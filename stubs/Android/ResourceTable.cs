@@ -129,7 +129,7 @@ namespace Android.StandIn
         static View Build(Context context, XElement e)
         {
             var type = ViewType(e.Name.LocalName);
-            var view = Construct(type, context, new AttributeSet(e));
+            var view = Construct(type, context, new AttributeSet());
             Apply(view, e);
             foreach (var child in e.Elements())
             {
@@ -192,9 +192,6 @@ namespace Android.StandIn
 
         class AttributeSet : IAttributeSet
         {
-            readonly XElement e;
-            public AttributeSet(XElement e) { this.e = e; }
-            public string GetAttributeValue(string ns, string name) => e.Attribute(XName.Get(name, ns ?? ""))?.Value;
         }
     }
 }

@@ -22,7 +22,6 @@ namespace Android.Util
     /// <summary>The attributes of one XML element, as the inflater hands them to a view's constructor.</summary>
     public interface IAttributeSet
     {
-        string GetAttributeValue(string ns, string name);
     }
 
     public class DisplayMetrics
@@ -33,6 +32,9 @@ namespace Android.Util
 
 namespace Android.Text
 {
+    [Flags]
+    public enum InputTypes { ClassText = 1, ClassNumber = 2, NumberFlagDecimal = 8192 }
+
     public class TextChangedEventArgs : EventArgs
     {
         public TextChangedEventArgs(string text) { Text = text; }
@@ -60,13 +62,12 @@ namespace Android.Views
         public float Elevation { get; set; }
         public int Left { get; set; }
         public int Top { get; set; }
-        public int[] Padding { get; private set; } = new int[4];
         public bool IsShown => Visibility == ViewStates.Visible && (Parent == null || Parent.IsShown);
 
         public event EventHandler Click;
         public event EventHandler<LongClickEventArgs> LongClick;
 
-        public void SetPadding(int left, int top, int right, int bottom) => Padding = new[] { left, top, right, bottom };
+        public void SetPadding(int left, int top, int right, int bottom) { }
 
         /// <summary>A tap: does nothing on a disabled view.</summary>
         public bool PerformClick()

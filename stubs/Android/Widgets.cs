@@ -74,6 +74,7 @@ namespace Android.Widget
         }
 
         public string Hint { get; set; }
+        public InputTypes InputType { get; set; } = InputTypes.ClassText;
         public float TextSize { get; set; } = 14f;
         public TypefaceStyle TypefaceStyle { get; private set; }
 
@@ -155,7 +156,9 @@ namespace Android.Widget
         public ProgressBar(Context context, IAttributeSet attrs = null) : base(context, attrs) { }
         public int Min { get; set; }
         public int Max { get; set; } = 100;
-        public int Progress { get; set; }
+        int progress;
+        /// <summary>Kept within Min..Max, as Android's is.</summary>
+        public int Progress { get => progress; set => progress = Math.Clamp(value, Min, Max); }
     }
 
     public interface ISpinnerAdapter
@@ -233,7 +236,7 @@ namespace Google.Android.Material.Snackbar
 {
     public class Snackbar
     {
-        public const int LengthIndefinite = -2, LengthShort = -1, LengthLong = 0;
+        public const int LengthLong = 0;
         readonly string text;
         Snackbar(string text) { this.text = text; }
         public static Snackbar Make(View view, string text, int duration) => new Snackbar(text);

@@ -43,7 +43,7 @@ namespace Lormera.FS
             DataTable users = ServerStore.Load("USERS");
             string hash = Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(password ?? string.Empty)));
             DataRow user = users.Rows.Cast<DataRow>().FirstOrDefault(u =>
-                string.Equals(u["USER_NAME"] as string, username?.Trim(), StringComparison.OrdinalIgnoreCase)
+                string.Equals(u["USER_NAME"] as string, username, StringComparison.OrdinalIgnoreCase)
                 && string.Equals(u["PASSWORD_SHA256"] as string, hash, StringComparison.OrdinalIgnoreCase));
             if (user == null)
             {

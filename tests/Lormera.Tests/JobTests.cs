@@ -91,7 +91,7 @@ namespace Lormera.Tests
             StartSurvey("7", "Initial Inspection");
             Device.CameraFile = LandscapePicture();
             Device.Tap(Shown<PhotoImageStripAddButton>().Single());
-            Device.Pump();
+            Assert.True(Device.RunUntil(() => Rows<Photograph>("SELECT * FROM PHOTOGRAPHS").Any()));
             string photo = Rows<Photograph>("SELECT * FROM PHOTOGRAPHS").Single().Filename;
             Tap("nav_home");
 
@@ -118,7 +118,14 @@ namespace Lormera.Tests
 
             StartSurvey("5", "Initial Inspection");
             Assert.Equal("1: Site access", Text("question_text"));
-            Device.Tap(Shown<RadioButton>("Full access"));
+            Device.Tap(Shown<RadioButton>("Restricted access"));
+            Tap("next_button");
+            Assert.Equal("3: Access restrictions", Text("question_text"));
+            Device.Tap(Shown<CheckBox>("Locked areas"));
+            Assert.True(Device.Find("next_button").Enabled);
+            Device.Tap(Shown<CheckBox>("Locked areas"));
+            Assert.False(Device.Find("next_button").Enabled);
+            Device.Tap(Shown<CheckBox>("Permit needed"));
             Tap("next_button");
             var record = Rows<SurveySequenceRecord>("SELECT * FROM SURVEY_SEQUENCE_RECORD WHERE SEQUENCE_ID=5").Single();
             Assert.Equal(1, record.TypeId);
@@ -126,8 +133,9 @@ namespace Lormera.Tests
 
             Tap("nav_home");
             StartSurvey("5", "Initial Inspection");
-            Assert.Equal("2: Site contact and conditions", Text("question_text"));
-            Assert.Single(Rows<Response>("SELECT * FROM RESPONSES WHERE QRGUID=?", record.QRGuid));
+            Assert.Equal("4: Rooms inspected", Text("question_text"));
+            var stored = JsonConvert.DeserializeObject<Survey>(Rows<Response>("SELECT * FROM RESPONSES WHERE QRGUID=?", record.QRGuid).Single().ResponseJSON);
+            Assert.Equal("Permit needed", stored.JobQuestionsCollection[0][2].QuestionComponents[0].Answer.Responses.Single().value);
         }
 
         [Fact]
@@ -140,7 +148,7 @@ namespace Lormera.Tests
             Device.Choose(Shown<Spinner>().Single(), 1);
             Tap("next_button");
             Assert.Equal("4: Rooms inspected", Text("question_text"));
-            foreach (string room in new[] { "Kitchen", "Bathroom" })
+            foreach (string room in new[] { "Kitchen", "Room not accessible", "Bathroom" })
             {
                 Device.Tap(Shown<Button>("Add"));
                 Device.Tap(Shown<Button>(room));
@@ -159,7 +167,7 @@ namespace Lormera.Tests
             Assert.Equal("6: Fixture readings", Text("question_text"));
             Assert.Equal(new[] { "Sink", "Damp reading (%)", "Notes" }, Shown<TextView>().Where(t => t.Parent is ValueComponent && t is not EditText).Select(t => t.Text));
             var fields = Shown<EditText>();
-            Device.Type(fields[0], "18");
+            Device.Type(fields[0], "18a");
             Assert.False(Device.Find("next_button").Enabled);
             Device.Type(fields[1], "Dry");
             Tap("next_button");
@@ -187,8 +195,8 @@ namespace Lormera.Tests
             Tap("next_button");
             Assert.True(Device.Find("location_spinner").IsShown);
             var stored = JsonConvert.DeserializeObject<Survey>(Rows<Response>("SELECT * FROM RESPONSES WHERE TEMPLATE_ID=101 AND QRGUID<>?", "00000000-0000-0000-0009-000000000100").Single().ResponseJSON);
-            Assert.Equal(2, stored.JobQuestionsCollection.Count);
-            Assert.Equal("Pass", stored.JobQuestionsCollection[1].Last().QuestionComponents[0].Answer.Responses.Single().value);
+            Assert.Empty(stored.JobQuestionsCollection[1]);
+            Assert.Equal("Pass", stored.JobQuestionsCollection[2].Last().QuestionComponents[0].Answer.Responses.Single().value);
         }
 
         [Fact]

@@ -1,11 +1,9 @@
-using System;
 using System.Collections.Generic;
 
 namespace Lormera.Model.Interfaces
 {
     public interface IQuestionComponent
     {
-        Guid ComponentId { get; set; }
         string ComponentTitle { get; set; }
         string QuestionType { get; set; }
         bool Optional { get; set; }
