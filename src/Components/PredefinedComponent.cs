@@ -68,9 +68,13 @@ namespace Lormera.Components
 
             if (questionComponent.Answer.Responses.Any() && questionComponent.Answer.Responses[0].optionGuid != null)
             {
-                // First throws if the saved optionGuid matches no option, for instance after the
-                // option list changes.
-                spinner.SetSelection(options.IndexOf(options.First(o => o.ComponentAnswerId == questionComponent.Answer.Responses[0].optionGuid.Value)));
+                // A saved optionGuid that matches no option, for instance after the option list
+                // changes, is cleared as choosing the placeholder does.
+                int savedPosition = options.FindIndex(o => o.ComponentAnswerId == questionComponent.Answer.Responses[0].optionGuid.Value);
+                if (savedPosition >= 0)
+                    spinner.SetSelection(savedPosition);
+                else
+                    this.questionComponent.Answer.RemoveResponse(Guid.Empty);
             }
 
             // Handler is attached after restoring the selection, so restoring does not write a new
@@ -117,9 +121,9 @@ namespace Lormera.Components
         {
             get
             {
-                // Returns -1 while the placeholder is shown.
-                return this.spinner.SelectedItemPosition - 1;
-                //the first spinner entry is the "select option" placeholder, so subtract 1
+                // Spinner entries are sorted after the placeholder, so the shown option is looked
+                // up in the option list. Returns -1 while the placeholder is shown.
+                return this.questionComponent.Options.IndexOf(options[this.spinner.SelectedItemPosition]);
             }
         }
 
@@ -130,7 +134,7 @@ namespace Lormera.Components
         public void SetSelectedIndex(int idx)
         {
             // Passing -1 selects the placeholder.
-            spinner.SetSelection(idx + 1);
+            spinner.SetSelection(idx < 0 ? 0 : options.IndexOf(this.questionComponent.Options[idx]));
         }
 
         public bool IsComplete

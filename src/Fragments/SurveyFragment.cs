@@ -325,8 +325,8 @@ namespace Lormera.Fragments
             if (surveyRepeaterComponentId.HasValue)
             {
                 // Repeats are built only when the repeater has more than one response. The first
-                // response reuses the existing questions, and each further response adds one
-                // cloned set.
+                // response reuses the existing questions, and each further response without a set
+                // adds one cloned set.
                 if (question.QuestionComponents.Single(c => c.ComponentId == surveyRepeaterComponentId.Value).Answer.Responses.Count > 1)
                 {
                     survey.HasRepeatedSurveys = true;
@@ -335,7 +335,7 @@ namespace Lormera.Fragments
                     survey.QuestionWhereRepeatStarted = new NavigationStackItem { CurrentRepeatNumber = 0, SelectedQuestionIndex = survey.SelectedQuestionIndex };
                     int startCloneIndex = survey.SelectedQuestionIndex + 1;
 
-                    bool isFirst = true;
+                    int responseIndex = 0;
 
                     // Copy questions that happen AFTER the repeater until end of survey
                     // Get a temporary list of all the remaining questions after this one
@@ -349,16 +349,17 @@ namespace Lormera.Fragments
                         survey.JobQuestionsCollection[endOfListIndex].Remove(q);
                     }
 
-                    // Add clones to survey where there are repeat options, excluding the first section which already exists
+                    // Add clones to survey where there are repeat options, excluding the sections which already exist:
+                    // response i matches question set i, so saving the repeater again adds none
                     foreach (IResponseItem item in question.QuestionComponents.Single(c => c.ComponentId == surveyRepeaterComponentId.Value).Answer.Responses)
                     {
-                        if (!isFirst)
+                        if (responseIndex >= survey.JobQuestionsCollection.Count)
                         {
                             // Add new collection
                             survey.JobQuestionsCollection.Add(
                                 Model.Database.Database.CloneQuestions(survey.Questions, startCloneIndex, QuestionCloneType.RepeatClone, item.value));
                         }
-                        isFirst = false;
+                        responseIndex++;
 
                     }
 

@@ -48,6 +48,8 @@ namespace Android.Graphics
             return new Bitmap(result);
         }
 
+        public void Recycle() => Sk.Dispose();
+
         public Task<bool> CompressAsync(CompressFormat format, int quality, Stream stream) =>
             Task.FromResult(Sk.Encode(stream, SKEncodedImageFormat.Jpeg, quality));
     }
@@ -56,8 +58,9 @@ namespace Android.Graphics
     {
         public static Bitmap DecodeByteArray(byte[] data, int offset, int length)
         {
-            var sk = SKBitmap.Decode(new ReadOnlySpan<byte>(data, offset, length));
-            return sk == null ? null : new Bitmap(sk);
+            // Data that is no picture gives null, as on Android.
+            using var codec = SKCodec.Create(new MemoryStream(data, offset, length));
+            return codec == null ? null : new Bitmap(SKBitmap.Decode(codec));
         }
 
         public static Bitmap DecodeFile(string pathName)

@@ -96,7 +96,7 @@ namespace Lormera.Tests
             Tap("nav_home");
 
             Tap("activityRecord_UploadBut");
-            Assert.Equal(2, ((LinearProgressIndicator)Device.Find("progress_bar")).Max);
+            Assert.Equal(3, ((LinearProgressIndicator)Device.Find("progress_bar")).Max);
             Assert.True(Device.RunUntil(() => Device.Find("closeButton").Enabled));
             Assert.Contains("Data upload complete!", Shown<TextView>().Select(t => t.Text));
             Tap("closeButton");
@@ -153,6 +153,8 @@ namespace Lormera.Tests
                 Device.Tap(Shown<Button>("Add"));
                 Device.Tap(Shown<Button>(room));
             }
+            Tap("next_button");
+            Tap("back_button");
             Tap("next_button");
 
             Assert.Equal("Section: Kitchen", Text("section_name_text"));
@@ -227,6 +229,26 @@ namespace Lormera.Tests
             Device.Tap(Shown<PhotoImageStripAddButton>().Single());
             Device.Pump();
             Assert.Equal(4, Shown<PhotoThumbnail>().Count);
+
+            var strip = Shown<PhotoImageStrip>().Single();
+            strip.AllowAddPhotos = false;
+            Assert.Empty(Shown<PhotoImageStripAddButton>());
+            strip.AllowAddPhotos = true;
+            Assert.Single(Shown<PhotoImageStripAddButton>());
+
+            Device.CameraFile = Database.Path;
+            Device.Tap(Shown<PhotoImageStripAddButton>().Single());
+            Assert.True(Device.RunUntil(() => Device.Messages.Contains("The photo could not be saved")));
+            Assert.Equal(4, Rows<Photograph>("SELECT * FROM PHOTOGRAPHS").Count);
+
+            strip.UpdateViewWithNewPhoto("missing.jpg");
+            strip.UpdateViewWithNewPhoto(null);
+            Assert.Equal(5, Shown<PhotoThumbnail>().Count);
+            strip.ResetAll();
+            Assert.Empty(Shown<PhotoThumbnail>());
+            Assert.DoesNotContain(Shown<View>(), v => v.GetType().Name == "PhotoImagePlaceholder");
+            Assert.Single(Shown<PhotoImageStripAddButton>());
+            Assert.True(strip.IsValidated);
         }
 
         [Fact]

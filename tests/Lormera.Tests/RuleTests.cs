@@ -32,19 +32,28 @@ namespace Lormera.Tests
         private static string Store => Environment.GetEnvironmentVariable("LORMERA_SERVER_STORE");
 
         [Fact]
-        public void Download_refuses_image_names_outside_the_image_folder_and_replaces_local_responses()
+        public void Download_skips_bad_or_missing_floorplans_and_replaces_each_template_response_which_a_save_keeps_apart()
         {
             SignedIn();
-            new ST.LormeraServices().GetLormera2Maps(Client);
+            var service = new ST.LormeraServices();
+            var serverResponses = service.GetNewLormeraResponses(Client);
+            serverResponses.Rows[0][1] = 102;
+            service.SubmitNewLormeraResponses(Client, serverResponses);
             string maps = Path.Combine(Store, "tables", "MAPS.json");
-            File.WriteAllText(maps, File.ReadAllText(maps).Replace("map_riverside_ground_floor.png", "../outside.png"));
+            File.WriteAllText(maps, File.ReadAllText(maps).Replace("map_riverside_ground_floor.png", "../outside.png")
+                .Replace("}]", "}, {\"LOCATION_ID\": 2, \"MAP_NUMBER\": 1, \"MAP_FILENAME\": \"missing.png\", \"MAP_TITLE\": \"Hall\", \"CLIENT_ID\": \"" + Client + "\"}]"));
             Database.StoreSurvey(new Survey { JobId = SeedJob, LocationId = 1, TemplateId = 101, JobQuestionsCollection = new List<List<Question>>() }, true);
 
             var messages = Run(() => Database.FetchBasedata(Client));
             Assert.Contains("Skipping download as the filename is not valid...", messages);
+            Assert.Contains("No data found for this floorplan", messages);
             Assert.Equal("Data synchronisation finished!", messages.Last());
-            var response = Rows<Response>("SELECT * FROM RESPONSES").Single();
-            Assert.Equal(100, JsonConvert.DeserializeObject<Survey>(response.ResponseJSON).SequenceId);
+            var responses = Rows<Response>("SELECT * FROM RESPONSES ORDER BY TEMPLATE_ID");
+            Assert.Equal(new[] { 101, 102 }, responses.Select(r => r.TemplateId));
+            Assert.All(responses, r => Assert.Equal(100, JsonConvert.DeserializeObject<Survey>(r.ResponseJSON).SequenceId));
+
+            Database.StoreSurvey(new Survey { JobId = SeedJob, LocationId = 1, TemplateId = 101, SequenceId = 5 });
+            Assert.Equal(100, JsonConvert.DeserializeObject<Survey>(Rows<Response>("SELECT * FROM RESPONSES WHERE TEMPLATE_ID=102").Single().ResponseJSON).SequenceId);
         }
 
         [Fact]
@@ -121,6 +130,19 @@ namespace Lormera.Tests
             Assert.Equal("Wet", read.Answer.Responses.Single().value);
             read.Answer.RemoveResponse(Guid.Empty);
             Assert.Empty(read.Answer.Responses);
+        }
+
+        [Fact]
+        public void A_predefined_list_selects_by_option_position_and_clears_an_answer_whose_option_is_gone()
+        {
+            Start();
+            var component = new Model.QuestionComponent { Options = new List<Option> { new Option { Value = "Wet", ComponentAnswerId = Guid.NewGuid() }, new Option { Value = "Dry", ComponentAnswerId = Guid.NewGuid() } }, Answer = new PredefinedAnswer() };
+            component.Answer.AddResponse("Gone", Guid.NewGuid());
+            var predefined = new Components.PredefinedComponent(Device.Current, component);
+            Assert.False(predefined.IsComplete);
+            predefined.SetSelectedIndex(0);
+            Assert.Equal(0, predefined.SelectedIndex);
+            Assert.Equal("Wet", component.Answer.Responses.Single().value);
         }
 
         [Fact]

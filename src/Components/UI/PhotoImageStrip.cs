@@ -75,6 +75,9 @@ namespace Lormera.Components.UI
             set
             {
                 _allowAddPhotos = value;
+                // Allowing again shows the button while there is room for a photo and no capture.
+                if (value)
+                    _addPhotoButtonShown = NumberOfImages < MAX_THUMBS && !_isBusy;
                 this.UpdateAddPhotoButton();
             }
             get
@@ -392,6 +395,15 @@ namespace Lormera.Components.UI
                     _thumbnailContainer.RemoveViewAt(i);
             }
             _thumbnails = new List<string>();
+            // A capture placeholder goes too, and the add button comes back for new photos.
+            if (_pip != null)
+            {
+                _thumbnailContainer.RemoveView(_pip);
+                _pip = null;
+            }
+            _isBusy = false;
+            _addPhotoButtonShown = true;
+            this.UpdateAddPhotoButton();
             this.UpdateValidation();
         }
 

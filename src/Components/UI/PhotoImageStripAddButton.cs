@@ -63,12 +63,23 @@ namespace Lormera.Components.UI
                 }
                 else
                 {
-                    await Task.Run(() =>
+                    try
                     {
-                        // The name is a new GUID with a .jpg extension, so successive captures
-                        // never overwrite each other.
-                        this.SavePhoto(photo, Guid.NewGuid().ToString() + ".jpg");
-                    });
+                        await Task.Run(() =>
+                        {
+                            // The name is a new GUID with a .jpg extension, so successive captures
+                            // never overwrite each other.
+                            return this.SavePhoto(photo, Guid.NewGuid().ToString() + ".jpg");
+                        });
+                    }
+                    catch (Exception)
+                    {
+                        // A capture that can't be decoded or written is reported, not thrown.
+                        MainThread.BeginInvokeOnMainThread(() =>
+                        {
+                            Google.Android.Material.Snackbar.Snackbar.Make(this, "The photo could not be saved", Google.Android.Material.Snackbar.Snackbar.LengthLong).Show();
+                        });
+                    }
 
                 }
 
@@ -82,7 +93,7 @@ namespace Lormera.Components.UI
             }
         }
 
-        private async void SavePhoto(FileResult photo, string filename)
+        private async Task SavePhoto(FileResult photo, string filename)
         {
             // Subscribers update views, so both events are marshalled to the UI thread even though
             // this runs from Task.Run.
@@ -112,16 +123,20 @@ namespace Lormera.Components.UI
                 // 90 degrees to portrait.
                 float scale = 0.5f;
                 Bitmap scaledMap = Bitmap.CreateScaledBitmap(bmp, (int)(bmp.Width * scale), (int)(bmp.Height * scale), false);
+                bmp.Recycle();
                 // Any landscape result is turned to portrait; square images are left as they are.
                 if (scaledMap.Width > scaledMap.Height)
                 {
+                    Bitmap unrotated = scaledMap;
                     scaledMap = this.RotateImage(scaledMap, 90);
+                    unrotated.Recycle();
                 }
                 using (var destStream = File.OpenWrite(path))
                 {
                     // JPEG quality is 50 on a scale of 0 to 100.
                     await scaledMap.CompressAsync(Bitmap.CompressFormat.Jpeg, 50, destStream);
                 }
+                scaledMap.Recycle();
             }
 
 

@@ -64,10 +64,17 @@ namespace Lormera.Components.UI
             this.Background = Resources.GetDrawable(Resource.Drawable.PhotoThumbnailBackground, null);
 
             Bitmap b = BitmapFactory.DecodeFile(System.IO.Path.Combine(Lormera.Model.Database.Database.ImagePath , filename));
+            // A missing or undecodable file keeps the plain background.
+            if (b == null)
+                return;
             // Scales to 100 pixels wide while keeping the aspect ratio, for example 1000x1500
             // becomes 100x150.
             float ratio = 100f / b.Width;
-            this.photoDrawable = new BitmapDrawable(this.Resources, Bitmap.CreateScaledBitmap(b, (int)(ratio * b.Width), (int)(ratio * b.Height), false));
+            Bitmap scaled = Bitmap.CreateScaledBitmap(b, (int)(ratio * b.Width), (int)(ratio * b.Height), false);
+            this.photoDrawable = new BitmapDrawable(this.Resources, scaled);
+            // A bitmap already 100 pixels wide comes back as itself and stays in use.
+            if (scaled != b)
+                b.Recycle();
 
             // Expects the background drawable to be a LayerDrawable; the photo replaces its first
             // layer.

@@ -56,7 +56,7 @@ namespace Lormera.Model.Database
 				locationTable.ExecuteNonQuery();
 
 				// One response row per job and template pair. The update in StoreSurvey matches on
-				// QRGUID alone.
+				// both.
 				var responsesTable = connection.CreateCommand("CREATE TABLE IF NOT EXISTS RESPONSES(QRGUID CHAR(36), TEMPLATE_ID INT, RESPONSE TEXT, AUDIT_USER_ID INT, AUDIT_DATE DATETIME, SUBMITTED CHAR(1), PRIMARY KEY (QRGUID, TEMPLATE_ID))");
 				responsesTable.ExecuteNonQuery();
 
@@ -228,9 +228,9 @@ namespace Lormera.Model.Database
 
 					foreach (DataRow dr in responses.Rows)
 					{
-						// All local rows for the job are deleted first, so the server's copy
-						// replaces them. It is then stored as submitted ('Y').
-						var templateSql = db.CreateCommand("DELETE FROM RESPONSES WHERE QRGUID=?", dr[0]);
+						// The local row for the job and template is deleted first, so the server's
+						// copy replaces it. It is then stored as submitted ('Y').
+						var templateSql = db.CreateCommand("DELETE FROM RESPONSES WHERE QRGUID=? AND TEMPLATE_ID=?", dr[0], dr[1]);
 						templateSql.ExecuteNonQuery();
 
 						templateSql = db.CreateCommand("INSERT INTO RESPONSES VALUES (?,?,?,?,?,?)", dr[0], dr[1], dr[2], dr[3], dr[4], "Y");
@@ -296,7 +296,14 @@ namespace Lormera.Model.Database
 						{
 							OnNotification?.Invoke("Downloading image...");
 							byte[] imageData = FS.GetImage(map.MapFilename);
-							System.IO.File.WriteAllBytes(mapFile, imageData);
+							if (imageData != null)
+							{
+								System.IO.File.WriteAllBytes(mapFile, imageData);
+							}
+							else
+							{
+								OnNotification?.Invoke("No data found for this floorplan");
+							}
 						}
 						else
 						{
@@ -395,8 +402,8 @@ namespace Lormera.Model.Database
 		}
 
 		/// <summary>
-		/// Counts only jobs, meaning INITIAL_DETAILS rows not yet sent. Photographs and compliance
-		/// logs are counted in GetUploadItemCount.
+		/// Counts only jobs, meaning INITIAL_DETAILS rows not yet sent. Responses, photographs and
+		/// compliance logs are counted in GetUploadItemCount.
 		/// </summary>
 		public static int GetUnsumbittedJobCount()
 		{
@@ -469,6 +476,9 @@ namespace Lormera.Model.Database
 			using (var db = new SQLiteConnection(Path))
 			{
 				var sql = db.CreateCommand("SELECT COUNT(1) FROM INITIAL_DETAILS WHERE SUBMITTED='N'");
+				itemCount += (int)sql.ExecuteScalar<long>();
+
+				sql = db.CreateCommand("SELECT COUNT(1) FROM RESPONSES WHERE SUBMITTED='N'");
 				itemCount += (int)sql.ExecuteScalar<long>();
 
 				sql = db.CreateCommand("SELECT COUNT(1) FROM PHOTOGRAPHS WHERE SUBMITTED='N'");
@@ -561,7 +571,7 @@ namespace Lormera.Model.Database
 				}
 				else
 				{
-					sql = db.CreateCommand("UPDATE RESPONSES SET RESPONSE=?, AUDIT_DATE=?, SUBMITTED=? WHERE QRGUID=?", JsonConvert.SerializeObject(survey), DateTime.Now, "N", survey.JobId);
+					sql = db.CreateCommand("UPDATE RESPONSES SET RESPONSE=?, AUDIT_DATE=?, SUBMITTED=? WHERE QRGUID=? AND TEMPLATE_ID=?", JsonConvert.SerializeObject(survey), DateTime.Now, "N", survey.JobId, survey.TemplateId);
 					sql.ExecuteNonQuery();
 				}
 			}
@@ -793,8 +803,7 @@ namespace Lormera.Model.Database
 						throw new Exception("An error occurred uploading response details");
 					}
 					OnNotification?.Invoke("Responses uploaded...");
-					// Progress is advanced by the job count here, not by savedResponses.
-					itemCount += initialDetails.Count;
+					itemCount += responses.Count;
 					OnUploadProgressChanged?.Invoke(itemCount);
 					dr = null;
 
