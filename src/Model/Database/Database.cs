@@ -405,7 +405,7 @@ namespace Lormera.Model.Database
 		/// Counts only jobs, meaning INITIAL_DETAILS rows not yet sent. Responses, photographs and
 		/// compliance logs are counted in GetUploadItemCount.
 		/// </summary>
-		public static int GetUnsumbittedJobCount()
+		public static int GetUnsubmittedJobCount()
 		{
 			using (var db = new SQLiteConnection(Path))
 			{
@@ -576,7 +576,7 @@ namespace Lormera.Model.Database
 				}
 			}
 			// Listeners are given the unsent job count, not the full upload item count.
-			OnOutstandingUploadCountChanged?.Invoke(GetUnsumbittedJobCount());
+			OnOutstandingUploadCountChanged?.Invoke(GetUnsubmittedJobCount());
 			return result;
 		}
 
@@ -784,8 +784,8 @@ namespace Lormera.Model.Database
 					OnUploadProgressChanged?.Invoke(itemCount);
 					dt = null;
 
-					var dr = new DataTable("responses");
-					dr.Columns.AddRange(new DataColumn[]{
+					dt = new DataTable("responses");
+					dt.Columns.AddRange(new DataColumn[]{
 					new DataColumn("QRGuid",typeof(Guid)),
 					new DataColumn("TemplateId",typeof(int)),
 					new DataColumn("Response"),
@@ -795,17 +795,17 @@ namespace Lormera.Model.Database
 					var responses = sql.ExecuteQuery<Response>();
 					foreach (var response in responses)
 					{
-						dr.LoadDataRow(new object[] { response.QRGuid, response.TemplateId, response.ResponseJSON, response.AuditUserId, response.AuditDate }, LoadOption.OverwriteChanges);
+						dt.LoadDataRow(new object[] { response.QRGuid, response.TemplateId, response.ResponseJSON, response.AuditUserId, response.AuditDate }, LoadOption.OverwriteChanges);
 					}
-					int savedResponses = service.SubmitNewLormeraResponses(clientId, dr);
-					if (savedResponses != dr.Rows.Count)
+					int savedResponses = service.SubmitNewLormeraResponses(clientId, dt);
+					if (savedResponses != dt.Rows.Count)
 					{
 						throw new Exception("An error occurred uploading response details");
 					}
 					OnNotification?.Invoke("Responses uploaded...");
 					itemCount += responses.Count;
 					OnUploadProgressChanged?.Invoke(itemCount);
-					dr = null;
+					dt = null;
 
 					// Every row is marked sent, not just the rows selected above.
 					sql = db.CreateCommand("UPDATE INITIAL_DETAILS SET SUBMITTED='Y'");
@@ -816,8 +816,8 @@ namespace Lormera.Model.Database
 
 					OnNotification?.Invoke("Updated internal records...");
 
-					dr = new DataTable("compliance");
-					dr.Columns.AddRange(new DataColumn[]{
+					dt = new DataTable("compliance");
+					dt.Columns.AddRange(new DataColumn[]{
 						new DataColumn("UserId",typeof(int)),
 						new DataColumn("LocationId", typeof(int)),
 						new DataColumn("AuditDate", typeof(DateTime))
@@ -826,25 +826,25 @@ namespace Lormera.Model.Database
 					var compliances = sql.ExecuteQuery<ComplianceLog>();
 					foreach (var compliance in compliances)
 					{
-						dr.LoadDataRow(new object[] { compliance.UserId, compliance.LocationId, compliance.AuditDate }, LoadOption.OverwriteChanges);
+						dt.LoadDataRow(new object[] { compliance.UserId, compliance.LocationId, compliance.AuditDate }, LoadOption.OverwriteChanges);
 					}
-					int savedCompliances = service.SubmitNewLormeraComplianceDetails(clientId, dr);
-					if (savedCompliances != dr.Rows.Count)
+					int savedCompliances = service.SubmitNewLormeraComplianceDetails(clientId, dt);
+					if (savedCompliances != dt.Rows.Count)
 					{
 						throw new Exception("An error occurred uploading compliance logs");
 					}
 					OnNotification?.Invoke("Compliance log uploaded...");
 					itemCount += compliances.Count;
 					OnUploadProgressChanged?.Invoke(itemCount);
-					dr = null;
+					dt = null;
 
 					sql = db.CreateCommand("UPDATE COMPLIANCE_LOG SET SUBMITTED = 'Y'");
 					sql.ExecuteNonQuery();
 
 					OnNotification?.Invoke("Updated internal records...");
 
-					dr = new DataTable("sequenceResponses");
-					dr.Columns.AddRange(new DataColumn[]{
+					dt = new DataTable("sequenceResponses");
+					dt.Columns.AddRange(new DataColumn[]{
 					new DataColumn("QRGuid",typeof(Guid)),
 					new DataColumn("LocationId",typeof(int)),
 					new DataColumn("TypeId",typeof(int)),
@@ -854,10 +854,10 @@ namespace Lormera.Model.Database
 					var surveyResponses = sql.ExecuteQuery<SurveySequenceRecord>();
 					foreach (var response in surveyResponses)
 					{
-						dr.LoadDataRow(new object[] { response.QRGuid, response.LocationId, response.TypeId, response.SequenceId, response.AuditDate }, LoadOption.OverwriteChanges);
+						dt.LoadDataRow(new object[] { response.QRGuid, response.LocationId, response.TypeId, response.SequenceId, response.AuditDate }, LoadOption.OverwriteChanges);
 					}
-					int savedSequenceResponses = service.SubmitNewLormeraSurveySequenceRecords(clientId, dr);
-					if (savedSequenceResponses != dr.Rows.Count)
+					int savedSequenceResponses = service.SubmitNewLormeraSurveySequenceRecords(clientId, dt);
+					if (savedSequenceResponses != dt.Rows.Count)
 					{
 						throw new Exception("An error occurred uploading sequence response data");
 					}
