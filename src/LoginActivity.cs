@@ -48,7 +48,7 @@ namespace Lormera
 
             // The backend call runs synchronously on the UI thread, so the screen stays
             // unresponsive until it returns.
-            ResponsePacket token = service.AssignPersistentToken(this.FindViewById<EditText>(Resource.Id.UsernameLoginField).Text, this.FindViewById<EditText>(Resource.Id.PasswordField).Text);
+            ResponsePacket token = service.AssignPersistentToken(UsernameField.Text, PasswordField.Text);
 
             // Only an exact UserCredential counts as success; any other packet type, including a
             // subclass of it, shows the error instead.

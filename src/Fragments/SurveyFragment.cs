@@ -43,7 +43,6 @@ namespace Lormera.Fragments
 
         public SurveyFragment(Survey survey)
         {
-            var test = Newtonsoft.Json.JsonConvert.SerializeObject(survey);
             this.survey = survey;
             // When resuming partway through the first section, seed the stack with every earlier
             // index so Back can step through them one by one. Example: SelectedQuestionIndex 3
@@ -112,8 +111,7 @@ namespace Lormera.Fragments
             // ExcludeFromRepeats never show it.
             if (survey.HasRepeatedSurveys == true && (survey.CurrentRepeatNumber > 0 || survey.SelectedQuestionIndex > survey.QuestionWhereRepeatStarted.SelectedQuestionIndex) && survey.JobQuestionsCollection[survey.CurrentRepeatNumber.Value][survey.SelectedQuestionIndex].ExcludeFromRepeats != true)
             {
-                string RepeatName = GetRepeatName();
-                SectionName.Text = "Section: " + RepeatName;
+                SectionName.Text = "Section: " + GetRepeatName();
                 SectionName.Visibility = ViewStates.Visible;
             }
             else
@@ -390,11 +388,11 @@ namespace Lormera.Fragments
                             start = 0;
                         }
                         // Go from where we are now in the collection of questions
-                        for (int repeatNumber = start; repeatNumber < survey.JobQuestionsCollection[i].Count; repeatNumber++)
+                        for (int questionIndex = start; questionIndex < survey.JobQuestionsCollection[i].Count; questionIndex++)
                         {
-                            if (survey.JobQuestionsCollection[i][repeatNumber].ExcludeFromRepeats != true)
+                            if (survey.JobQuestionsCollection[i][questionIndex].ExcludeFromRepeats != true)
                             {
-                                questionsToDelete.Add(survey.JobQuestionsCollection[i][repeatNumber]);
+                                questionsToDelete.Add(survey.JobQuestionsCollection[i][questionIndex]);
                             }
                         }
 

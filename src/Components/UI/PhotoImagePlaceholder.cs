@@ -31,9 +31,7 @@ namespace Lormera.Components.UI
             int dp = (int)(this.Resources.DisplayMetrics.Density * 4f);
 
             //set static height and props for top level
-            var matchParent = LinearLayout.LayoutParams.MatchParent;
-
-            var layoutParams = new LayoutParams(matchParent, LayoutParams.WrapContent);
+            var layoutParams = new LayoutParams(LayoutParams.MatchParent, LayoutParams.WrapContent);
             layoutParams.TopMargin = 2 * dp;
             layoutParams.BottomMargin = 2 * dp;
             layoutParams.RightMargin = dp;

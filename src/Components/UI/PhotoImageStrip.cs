@@ -145,7 +145,7 @@ namespace Lormera.Components.UI
 
         private void Initialize()
         {
-            LinearLayout.LayoutParams wrapWrap = new LayoutParams(LayoutParams.MatchParent, LayoutParams.WrapContent);
+            LinearLayout.LayoutParams matchWrap = new LayoutParams(LayoutParams.MatchParent, LayoutParams.WrapContent);
 
             this.Orientation = Orientation.Vertical;
             // Four density-independent pixels converted to physical pixels, for example 12 on a
@@ -169,13 +169,12 @@ namespace Lormera.Components.UI
             _validationText = new TextView(base.Context);
             _validationText.Text = "Validation here";
             _validationText.SetTypeface(null, TypefaceStyle.Bold);
-            _validationText.LayoutParameters = wrapWrap;
-            ((LinearLayout.LayoutParams)_validationText.LayoutParameters).BottomMargin = (int)padding * 2;
+            _validationText.LayoutParameters = matchWrap;
+            ((LinearLayout.LayoutParams)_validationText.LayoutParameters).BottomMargin = padding * 2;
             base.AddView(_validationText);
 
             HorizontalScrollView scroll = new HorizontalScrollView(base.Context);
-            LayoutParams lp = new LayoutParams(LayoutParams.WrapContent, LayoutParams.MatchParent);
-            scroll.SetPadding((int)(8 * Resources.DisplayMetrics.Density), (int)(0 * Resources.DisplayMetrics.Density), (int)(4 * Resources.DisplayMetrics.Density), (int)(0 * Resources.DisplayMetrics.Density));
+            scroll.SetPadding((int)(8 * Resources.DisplayMetrics.Density), 0, (int)(4 * Resources.DisplayMetrics.Density), 0);
             base.AddView(scroll);
 
             _thumbnailContainer = new LinearLayout(base.Context);

@@ -86,9 +86,7 @@ namespace Lormera.Components.UI
             }
             else
             {
-                View view = this;
-
-                Google.Android.Material.Snackbar.Snackbar snack = Google.Android.Material.Snackbar.Snackbar.Make(view, "No camera device found", Google.Android.Material.Snackbar.Snackbar.LengthLong);
+                Google.Android.Material.Snackbar.Snackbar snack = Google.Android.Material.Snackbar.Snackbar.Make(this, "No camera device found", Google.Android.Material.Snackbar.Snackbar.LengthLong);
                 snack.Show();
             }
         }
